@@ -39,6 +39,9 @@ internal static class Launcher {
       ProcessStartInfo info=new ProcessStartInfo(Path.Combine(runtime, "LEProc.exe"), "-runas e664eecf-14a9-49c0-b9f5-15b90925aed4 \"" + exe + "\"");
       info.WorkingDirectory=baseDir; info.UseShellExecute=false;
       using (Process p=Process.Start(info)) { if(p==null) throw new InvalidOperationException("无法启动游戏兼容组件。"); File.WriteAllText(Path.Combine(runtime, "last-launch.txt"), DateTime.Now.ToString("s")+"\r\nProfile=zh-CN; ANSI=936; Font=DFHei-GB5/MRFont; loadedFaces="+faces+"\r\nLEProcPID="+p.Id+"\r\n"); p.WaitForExit(); }
+      // LEProc starts the game as its own process and exits at once; wait for the game as well, so the
+      // finally block removes the font only after the game has closed.
+      foreach (Process game in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exe))) { using (game) game.WaitForExit(); }
       return 0;
     } catch (Exception ex) { MessageBox.Show(ex.Message, "Magica Ride 简体+免转区补丁", MessageBoxButtons.OK, MessageBoxIcon.Error); return 1; }
     finally { if (addedFonts) RemoveFontResourceEx(fontPath, 0, IntPtr.Zero); }
