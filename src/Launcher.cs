@@ -31,10 +31,9 @@ internal static class Launcher {
       // Set only after a successful load, so the finally block never removes a font this run did
       // not add.
       if (faces==0) throw new InvalidOperationException("无法加载随包字体 MRFont.ttf。"); addedFonts=true;
-      string check=Path.Combine(runtime, "launcher-check.txt");
       // Check mode needs exactly one argument. It still loads the font, which the finally block
       // then removes.
-      if (args.Length==1 && args[0] == "--check") { File.WriteAllText(check, "OK: package EXE and script hashes verified; fontFaces, faces=" + faces + "; zh-CN runtime present.\r\n"); return 0; }
+      if (args.Length==1 && args[0] == "--check") { File.WriteAllText(Path.Combine(runtime, "launcher-check.txt"), "OK: package EXE and script hashes verified; fontFaces, faces=" + faces + "; zh-CN runtime present.\r\n"); return 0; }
       // The path is quoted so a directory containing spaces stays one argument.
       ProcessStartInfo info=new ProcessStartInfo(Path.Combine(runtime, "LEProc.exe"), "-runas e664eecf-14a9-49c0-b9f5-15b90925aed4 \"" + exe + "\"");
       info.WorkingDirectory=baseDir; info.UseShellExecute=false;
